@@ -51,7 +51,7 @@ namespace CheckVersionLaunchCondition
                         return ShowCannotInstall(marketingVersion, osVersion, patchLevel, runTimeOEMRev);
                     }
 
-                    if(Int32.Parse(storeOsVersion) > Int32.Parse(osVersion))
+                    if(storeMarketingVersion == marketingVersion && Int32.Parse(storeOsVersion) > Int32.Parse(osVersion))
                     {
                         return ShowCannotInstall(marketingVersion, osVersion, patchLevel, runTimeOEMRev);
                     }

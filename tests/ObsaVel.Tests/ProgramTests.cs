@@ -16,6 +16,7 @@ namespace CheckVersionLaunchCondition.Tests
         [InlineData("1.3.0", null, null, "1", "2", "3", -1)]
         [InlineData("1.2.4", null, null, "1", "2", "3", -1)]
         [InlineData("1.2.9", null, null, "2", "2", "3", 0)]
+        [InlineData("1.5.0", null, null, "2", "2", "3", 0)]
         [InlineData("1.2.3", "1", "2", "1", "2", "3", 0)]
         [InlineData("1.2.3", "1", "3", "1", "2", "3", -1)]
         [InlineData("1.2", null, null, "1", "2", "3", -1)]

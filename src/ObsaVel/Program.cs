@@ -14,11 +14,11 @@ namespace CheckVersionLaunchCondition
         [STAThread]
         static int Main(string[] args)
         {
-            string customVersion = args[0];
+            string marketingVersion = args[0];
             string osVersion = args[1];
             string patchLevel = args[2];
 
-            return (PerformVersionCheck(customVersion, osVersion, patchLevel)) ? 0 : -1;
+            return (PerformVersionCheck(marketingVersion, osVersion, patchLevel)) ? 0 : -1;
         }
 
         private static bool PerformVersionCheck(string marketingVersion, string osVersion, string patchLevel)
